@@ -7,6 +7,13 @@ namespace ServicoAtualizacao.BLL
 {
     public class RetornoAPI
     {
-        
+        // Consulta as atualizações agendadas para o cliente do CNPJ informado.
+        public async Task<List<Atualizacao>> BuscarAtualizacoes(string cnpjCliente)
+        {
+            using (var httpClient = new HttpClient())
+            {
+                return await httpClient.GetFromJsonAsync<List<Atualizacao>>(new ConectorExternoAPI().linkApiAtualizacoes + cnpjCliente);
+            }
+        }
     }
 }
