@@ -9,7 +9,7 @@ namespace Testes
     {
         private const string Cnpj = "12345678000199";
 
-        private const string Versoes = "lista de teste\n1.0<*>true<*>FolhaPagamento.exe\n1.0<*>true<*>EscritaFiscal.exe\n1.0<*>true<*>CadastroGeral.exe\n";
+        private const string Versoes = "lista de teste\n1.0<*>true<*>FolhaPagamento.exe\n1.0<*>true<*>EscritaFiscal.exe\n1.0<*>true<*>CadastroGeral.exe\n1.0<*>true<*>ContabilContabil.exe\n";
 
         // Publica a lista de versões, o pacote da Folha e uma atualização do produto para agora,
         // depois executa a consulta à API e a verificação, como fazem os timers.
@@ -79,9 +79,10 @@ namespace Testes
         [Theory]
         [InlineData("Folha", "{servidor}/downloads/FolhaPagamento.exe", "{win}", "{win}\\FolhaPagamento\\FolhaPagamento.exe", "FolhaPagamento.exe")]
         [InlineData("Cadastro", "{servidor}/downloads/CadastroGeral.exe", "{win}", "{win}\\CadastroGeral\\CadastroGeral.exe", "CadastroGeral.exe")]
-        [InlineData("Frente de Caixa", "http://downloads.example/downloads/buddyweb/BuddywebFrenteCaixaUpdate.exe", "{web}", "{web}\\FrenteCaixa\\FrenteCaixa.exe", "FrenteCaixa.exe")]
-        [InlineData("Portal RH On-line", "http://downloads.example/downloads/FormulariosUpdate.exe", "{win}", "{win}\\Formularios\\Formularios.exe", "Formularios.exe")]
-        [InlineData("Administrativo", "http://downloads.example/downloads/buddyweb/BuddywebAdministrativoUpdate.exe", "{web}", "{win}\\Administrativo\\Administrativo.exe", "Administrativo.exe")]
+        [InlineData("Contábil", "{servidor}/downloads/ContabilContabil.exe", "{win}", "{win}\\ContabilContabil\\ContabilContabil.exe", "ContabilContabil.exe")]
+        [InlineData("Frente de Caixa", "https://downloads.example/downloads/buddyweb/BuddywebFrenteCaixaUpdate.exe", "{web}", "{web}\\FrenteCaixa\\FrenteCaixa.exe", "FrenteCaixa.exe")]
+        [InlineData("Portal RH On-line", "https://downloads.example/downloads/FormulariosUpdate.exe", "{win}", "{win}\\Formularios\\Formularios.exe", "Formularios.exe")]
+        [InlineData("Administrativo", "https://downloads.example/downloads/buddyweb/BuddywebAdministrativoUpdate.exe", "{web}", "{win}\\Administrativo\\Administrativo.exe", "Administrativo.exe")]
         public void MapeamentoDosProdutos(string produto, string url, string pastaExtrair, string executavel, string arquivoDownload)
         {
             using (var ambiente = new Ambiente())

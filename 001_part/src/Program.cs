@@ -1,3 +1,4 @@
+using Microsoft.Win32;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -230,6 +231,11 @@ class Program
             // folder is still left there.
             if (resultado != IntPtr.Zero)
             {
+                // Registra a fonte no registro para que continue instalada depois de reiniciar.
+                using (RegistryKey chaveFontes = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts", true))
+                {
+                    chaveFontes.SetValue(Path.GetFileNameWithoutExtension(fontPath) + " (TrueType)", Path.GetFileName(fontPath));
+                }
                 Console.WriteLine("Fonte registrada com sucesso: " + fontPath);
             }
             else

@@ -5,7 +5,7 @@ namespace ServicoAtualizacao.BLL
     public class ConectorExternoAPI
     {
         // Endereço do servidor de atualizações: variável de ambiente SERVIDOR_ATUALIZACAO.
-        private readonly string servidor = Environment.GetEnvironmentVariable("SERVIDOR_ATUALIZACAO") ?? "http://downloads.example";
+        private readonly string servidor = Environment.GetEnvironmentVariable("SERVIDOR_ATUALIZACAO") ?? "https://downloads.example";
 
         // Lista de versões dos produtos.
         public string linkArquivoDownload => servidor + "/downloads/versoes.txt";

@@ -31,7 +31,7 @@ namespace ServicoAtualizacao.BLL
                     atualizacao.Executavel = DiretorioSistema.DiretorioBuddyWin + "\\" + nomeProduto + "Fiscal\\" + nomeProduto + "Fiscal.exe";
                     atualizacao.PastaDestinoDownload = DiretorioSistema.DiretorioPainel + "\\Downloads\\" + nomeProduto + "Fiscal.exe";
                     break;
-                case "Contábil":
+                case "Contabil":
                     atualizacao.Executavel = DiretorioSistema.DiretorioBuddyWin + "\\" + nomeProduto + "Contabil\\" + nomeProduto + "Contabil.exe";
                     atualizacao.PastaDestinoDownload = DiretorioSistema.DiretorioPainel + "\\Downloads\\" + nomeProduto + "Contabil.exe";
                     break;
@@ -92,13 +92,13 @@ namespace ServicoAtualizacao.BLL
                     switch (nomeSemEspacos)
                     {
                         case "Administrativo":
-                            return ("http://downloads.example/downloads/buddyweb/BuddywebAdministrativoUpdate.exe", DiretorioSistema.DiretorioBuddyWeb);
+                            return ("https://downloads.example/downloads/buddyweb/BuddywebAdministrativoUpdate.exe", DiretorioSistema.DiretorioBuddyWeb);
                         case "FrentedeCaixa":
-                            return ("http://downloads.example/downloads/buddyweb/BuddywebFrenteCaixaUpdate.exe", DiretorioSistema.DiretorioBuddyWeb);
+                            return ("https://downloads.example/downloads/buddyweb/BuddywebFrenteCaixaUpdate.exe", DiretorioSistema.DiretorioBuddyWeb);
                         case "BuddyWebClientNF-E":
-                            return ("http://downloads.example/downloads/buddyweb/BuddywebClientUpdate.exe", DiretorioSistema.DiretorioBuddyWeb);
+                            return ("https://downloads.example/downloads/buddyweb/BuddywebClientUpdate.exe", DiretorioSistema.DiretorioBuddyWeb);
                         case "PortalRHOn-line":
-                            return ("http://downloads.example/downloads/FormulariosUpdate.exe", DiretorioSistema.DiretorioBuddyWin);
+                            return ("https://downloads.example/downloads/FormulariosUpdate.exe", DiretorioSistema.DiretorioBuddyWin);
                     }
                 }
             }

@@ -33,6 +33,8 @@ namespace ServicoAtualizacao.BLL
             }
             else
             {
+                buscaTimer?.Dispose();
+                verificaTimer?.Dispose();
                 buscaTimer = new Timer(async (e) =>
                 {
                     Notify("Consulta à API em andamento...");
@@ -77,7 +79,7 @@ namespace ServicoAtualizacao.BLL
         {
             if (buscaTimer != null)
             {
-                buscaTimer.Change(0, 600000); // Timer 10:00
+                buscaTimer.Change(0, (int)TimeSpan.FromMinutes(4).TotalMilliseconds); // Timer 4:00
             }
             if (verificaTimer != null)
             {

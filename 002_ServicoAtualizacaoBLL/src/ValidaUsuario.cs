@@ -19,7 +19,8 @@ namespace ServicoAtualizacao.BLL
 
             try
             {
-                using (var command = new System.Data.SQLite.SQLiteCommand("SELECT * FROM cliente", banco.AbreConexaoComBanco()))
+                using (var conexao = banco.AbreConexaoComBanco())
+                using (var command = new System.Data.SQLite.SQLiteCommand("SELECT * FROM cliente", conexao))
                 using (var reader = command.ExecuteReader())
                 {
                     if (reader.Read())
