@@ -20,7 +20,7 @@ namespace Testes
             DiretorioSistema.DiretorioPainel = Path.Combine(raiz, "painel");
             DiretorioSistema.DiretorioBuddyWin = Path.Combine(raiz, "buddywin");
             DiretorioSistema.DiretorioBuddyWeb = Path.Combine(raiz, "buddyweb");
-            Sql(File.ReadAllText(Repositorio("003_ServicoAtualizacao/coff.sql")));
+            Sql(File.ReadAllText(Repositorio("ServicoAtualizacao/coff.sql")));
 
             var livre = new TcpListener(IPAddress.Loopback, 0);
             livre.Start();
