@@ -35,7 +35,7 @@ class Program
         string pastaFonts = Path.Combine(pastaWindows, "Fonts");
 
 
-        CopiarEResgistarArquivos(pastaDLL, pastaSystem32, pastaSysWow64, pastaFonts);
+        CopiarERegistrarArquivos(pastaDLL, pastaSystem32, pastaSysWow64, pastaFonts);
     }
 
     static void VerificarPermissaoAdministrador()
@@ -77,13 +77,13 @@ class Program
         Environment.Exit(0);
     }
 
-    static void CopiarEResgistarArquivos(string pastaDLL, string pastaSystem32, string pastaSysWow64P, string pastaFonts)
+    static void CopiarERegistrarArquivos(string pastaDLL, string pastaSystem32, string pastaSysWow64, string pastaFonts)
     {
         // Itera sobre todos os arquivos na pasta regocx
-        foreach (string caminhoCompletoDLL in Directory.GetFiles(pastaDLL))
+        foreach (string caminhoCompletoArquivo in Directory.GetFiles(pastaDLL))
         {
             // Obtém o nome do arquivo
-            string nomeArquivo = Path.GetFileName(caminhoCompletoDLL);
+            string nomeArquivo = Path.GetFileName(caminhoCompletoArquivo);
 
             // Verifica a extensão do arquivo
             string extensao = Path.GetExtension(nomeArquivo).ToLower();
@@ -96,11 +96,11 @@ class Program
                 {
                     // Copia e registra arquivos .dll e .ocx no System32 e SysWOW64
                     string destinoSystem32 = Path.Combine(pastaSystem32, nomeArquivo);
-                    string destinoSysWow64 = Path.Combine(pastaSysWow64P, nomeArquivo);
+                    string destinoSysWow64 = Path.Combine(pastaSysWow64, nomeArquivo);
                     // Both copies happen before either registration. If a copy throws, this file
                     // is not registered anywhere, but the loop still moves on to the next file.
-                    CopiarArquivoComNovaTentativa(caminhoCompletoDLL, destinoSystem32);
-                    CopiarArquivoComNovaTentativa(caminhoCompletoDLL, destinoSysWow64);
+                    CopiarArquivoComNovaTentativa(caminhoCompletoArquivo, destinoSystem32);
+                    CopiarArquivoComNovaTentativa(caminhoCompletoArquivo, destinoSysWow64);
                     RegistrarDLL(destinoSystem32);
                     RegistrarDLL(destinoSysWow64);
                 }
@@ -108,7 +108,7 @@ class Program
                 {
                     // Copia fontes na pastaFonts
                     string destinoFonts = Path.Combine(pastaFonts, nomeArquivo);
-                    CopiarArquivoComNovaTentativa(caminhoCompletoDLL, destinoFonts);
+                    CopiarArquivoComNovaTentativa(caminhoCompletoArquivo, destinoFonts);
                     // The font is registered from its new location in the Fonts folder, not from
                     // the bundled copy.
                     RegistrarFont(destinoFonts);
@@ -117,9 +117,9 @@ class Program
                 {
                     // Copia arquivos .dep, .oca, .lib e .exp no System32 e SysWOW64
                     string destinoSystem32 = Path.Combine(pastaSystem32, nomeArquivo);
-                    string destinoSysWow64 = Path.Combine(pastaSysWow64P, nomeArquivo);
-                    CopiarArquivoComNovaTentativa(caminhoCompletoDLL, destinoSystem32);
-                    CopiarArquivoComNovaTentativa(caminhoCompletoDLL, destinoSysWow64);
+                    string destinoSysWow64 = Path.Combine(pastaSysWow64, nomeArquivo);
+                    CopiarArquivoComNovaTentativa(caminhoCompletoArquivo, destinoSystem32);
+                    CopiarArquivoComNovaTentativa(caminhoCompletoArquivo, destinoSysWow64);
                 }
             }
             catch (UnauthorizedAccessException ex)
@@ -141,22 +141,22 @@ class Program
         Console.ReadLine();
     }
 
-    static void CopiarArquivoComNovaTentativa(string pastaDLL, string pastaSystem32, int novaTentativa = 5, int delayMilliseconds = 1000)
+    static void CopiarArquivoComNovaTentativa(string caminhoOrigem, string caminhoDestino, int tentativasMaximas = 5, int delayMilliseconds = 1000)
     {
         int tentativas = 0;
 
-        while (tentativas < novaTentativa)
+        while (tentativas < tentativasMaximas)
         {
             try
             {
-                File.Copy(pastaDLL, pastaSystem32, true);
-                Console.WriteLine("Arquivo copiado com sucesso: " + pastaSystem32);
+                File.Copy(caminhoOrigem, caminhoDestino, true);
+                Console.WriteLine("Arquivo copiado com sucesso: " + caminhoDestino);
                 return; // Sai do método após a cópia bem-sucedida
             }
             catch (IOException ex) when (ex.HResult == unchecked((int)0x80070020))
             {
                 // Se o erro for "The process cannot access the file because it is being used by another process."
-                Console.WriteLine($"Erro ao copiar o arquivo {pastaDLL}. Tentativa {tentativas + 1} de {novaTentativa}. Aguardando {delayMilliseconds}ms...");
+                Console.WriteLine($"Erro ao copiar o arquivo {caminhoOrigem}. Tentativa {tentativas + 1} de {tentativasMaximas}. Aguardando {delayMilliseconds}ms...");
                 Thread.Sleep(delayMilliseconds); // Aguarda um tempo antes de tentar novamente
             }
             // Only sharing violations reach this point, so with the defaults, five failed attempts
@@ -166,7 +166,7 @@ class Program
         }
 
         // Se todas as tentativas falharem, lança uma exceção
-        throw new IOException($"Não foi possível copiar o arquivo {pastaDLL} após {novaTentativa} tentativas.");
+        throw new IOException($"Não foi possível copiar o arquivo {caminhoOrigem} após {tentativasMaximas} tentativas.");
     }
 
 

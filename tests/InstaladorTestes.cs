@@ -29,7 +29,7 @@ namespace Testes
                 Console.SetIn(new StringReader(Environment.NewLine));
 
                 Assembly.Load("Instalador").GetType("Program")
-                    .GetMethod("CopiarEResgistarArquivos", BindingFlags.NonPublic | BindingFlags.Static)
+                    .GetMethod("CopiarERegistrarArquivos", BindingFlags.NonPublic | BindingFlags.Static)
                     .Invoke(null, new object[] { regocx, system32, sysWow64, fonts });
             }
             finally
