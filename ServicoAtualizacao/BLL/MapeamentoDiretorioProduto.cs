@@ -82,7 +82,7 @@ namespace ServicoAtualizacao.BLL
 
                             if (partes.Length > 2 && partes[1] == "true" && partes[2].Contains(RemoverAcentos(nomePrograma[0])))
                             {
-                                return (conector.linkDownloadProduto + (partes[2]).Replace("*>", ""), DiretorioSistema.DiretorioBuddyWin);
+                                return (conector.linkDownloadProduto + partes[2].Replace("*>", ""), DiretorioSistema.DiretorioBuddyWin);
                             }
                         }
                     }
